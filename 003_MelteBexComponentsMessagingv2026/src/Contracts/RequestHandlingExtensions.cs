@@ -36,19 +36,19 @@ namespace MelteBex.Components.Messaging.v202601.Contracts
         /// </summary>
         public static Message HandleRequestWith<T>(this Message request, Action<T> action)
         {
-            return request.HandleRequestWith<Message>(() =>
+            return request.HandleRequestWith<object>(() =>
             {
                 action(request.ValueAs<T>());
-                return request.RespondEmpty();
+                return null;
             });
         }
 
         public static Message HandleRequestWith(this Message request, Action action)
         {
-            return request.HandleRequestWith<Message>(() =>
+            return request.HandleRequestWith<object>(() =>
             {
                 action();
-                return request.RespondEmpty();
+                return null;
             });
         }
     }

@@ -45,8 +45,9 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
         private readonly CancellationTokenSource _cancelTokenSrc;
 
         /// <summary>
-        /// async void, so all exceptions are swallowed here. A null response leaves the client with
-        /// no reply before the pipe closes.
+        /// async void, so all exceptions are swallowed here. The pipe is closed however the handling
+        /// ends: a null response, or a handler that throws, leaves the client with no reply, and its
+        /// read returns at once.
         /// </summary>
         async void ProcessClientThread(object o)
         {
@@ -55,6 +56,7 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
                 switch (o)
                 {
                     case NamedPipeServerStream pipe:
+                    using (pipe)
                     {
                         var msg = GetReceivedMessage(pipe);
 
@@ -69,7 +71,6 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
                         }
 
                         pipe.Close();
-                        pipe.Dispose();
                         break;
                     }
                 }

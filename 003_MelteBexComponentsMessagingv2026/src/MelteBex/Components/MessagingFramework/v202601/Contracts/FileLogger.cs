@@ -11,7 +11,7 @@ namespace MelteBex.Components.MessagingFramework.v202601.Contracts
     /// </summary>
     public static class FileLogger
     {
-        public static void AddLogEntry(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "")
+        public static void AddLogEntry(string message, [CallerFilePath] string className = "", [CallerMemberName] string methodName = "")
         {
             // Null or empty messages are dropped before the lock is taken.
             if (string.IsNullOrEmpty(message))
@@ -44,11 +44,11 @@ namespace MelteBex.Components.MessagingFramework.v202601.Contracts
                         _logFilePath = Path.Combine(logDirectory, $"{DateTime.Now:hhmmss}.log");
                     }
 
-                    // Each line reads time|source file name without extension|member: message.
+                    // Each line reads time|class (the caller's file name without extension)|method: message.
                     File.AppendAllText(_logFilePath, 
                                                 $"{DateTime.Now.ToLongTimeString()}" +
-                                                $"|{(sourceFilePath != null ? Path.GetFileNameWithoutExtension(sourceFilePath) : string.Empty)}" +
-                                                $"|{memberName}: {message}\n");
+                                                $"|{(className != null ? Path.GetFileNameWithoutExtension(className) : string.Empty)}" +
+                                                $"|{methodName}: {message}\n");
                 }
                 catch
                 {
