@@ -313,7 +313,8 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 
 		/// <summary>
 		/// T must be the concrete type that AddNew returns for this collection, otherwise the cast
-		/// throws InvalidCastException. The new item is not saved here.
+		/// throws InvalidCastException. EAToGuidItem(true) saves the new item, since EA keeps it only
+		/// after its Update.
 		/// </summary>
 		public static GuidItem Add<T>(this EA.Collection collection, Add newItem)
 		{
