@@ -4,4 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build EAAddinFramework.slnx -c Release
-WINEDEBUG=-all wine tests/bin/Release/net10.0/Tests.exe "$@"
+status=0
+WINEDEBUG=-all wine tests/bin/Release/net10.0/Tests.exe "$@" || status=$?
+# Ends any add-in process that a failed test left behind, so that none holds this output open.
+wineserver -k || true
+exit $status

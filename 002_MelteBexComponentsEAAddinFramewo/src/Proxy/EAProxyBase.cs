@@ -303,10 +303,11 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
                 _eaEventSender.AddinProcessId.KillProcess();
             }
 
-            // The restart is not awaited because this handler is synchronous. StartAddinAsync
-            // already catches its own failures, so OnRestartFaulted only sees exceptions that
-            // escape it.
-            TaskMonitor.Create(StartAddinAsync(_processStarter), null, OnRestartFaulted);
+            // The restart is not awaited because this handler is synchronous. It runs on the
+            // thread pool: this handler runs inside the failed call's RunSave context, which ends
+            // with that call and would never resume the start. StartAddinAsync already catches its
+            // own failures, so OnRestartFaulted only sees exceptions that escape it.
+            TaskMonitor.Create(Task.Run(() => StartAddinAsync(_processStarter)), null, OnRestartFaulted);
         }
 
         private void OnRestartFaulted(ITaskMonitor monitor)
