@@ -41,14 +41,14 @@ namespace Tests
         }
 
         [Fact]
-        public void ThrowingHandlerAnswersDefaultWithoutHanging()
+        public async Task ThrowingHandlerAnswersDefaultWithoutHanging()
         {
             using var responder = Serve(request => request.HandleRequestWith<int, int>(x => throw new InvalidOperationException()));
             var requester = new MessageRequester(responder.Address, TimeSpan.FromSeconds(5));
 
-            var answer = Task.Run(() => requester.Request<int>("Fail", 1));
-            Assert.True(answer.Wait(TimeSpan.FromSeconds(5)));
-            Assert.Equal(0, answer.Result);
+            var answer = Task.Run(() => requester.Request<int>("Fail", 1), TestContext.Current.CancellationToken);
+            Assert.Same(answer, await Task.WhenAny(answer, Task.Delay(TimeSpan.FromSeconds(5), TestContext.Current.CancellationToken)));
+            Assert.Equal(0, await answer);
         }
 
         [Fact]

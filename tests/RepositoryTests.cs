@@ -117,11 +117,11 @@ namespace Tests
         }
 
         [Fact]
-        public void NonStringPropertyUpdateAnswersWithoutChange()
+        public async Task NonStringPropertyUpdateAnswersWithoutChange()
         {
-            var answer = Task.Run(() => _client.UpdateProperty(new PropertyUpdate { ParentObjType = ObjectType.Element, Guid = _m.A.ElementGUID, Property = "Locked", Value = "yes" }));
-            Assert.True(answer.Wait(TimeSpan.FromSeconds(5)));
-            Assert.False(answer.Result);
+            var answer = Task.Run(() => _client.UpdateProperty(new PropertyUpdate { ParentObjType = ObjectType.Element, Guid = _m.A.ElementGUID, Property = "Locked", Value = "yes" }), TestContext.Current.CancellationToken);
+            Assert.Same(answer, await Task.WhenAny(answer, Task.Delay(TimeSpan.FromSeconds(5), TestContext.Current.CancellationToken)));
+            Assert.False(await answer);
             Assert.False(_m.A.Locked);
         }
     }
