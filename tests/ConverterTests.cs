@@ -30,7 +30,7 @@ namespace Tests
         {
             var element = _m.A.ToPipe(AnswerOptions.WithCollection(true));
             var tag = element.TaggedValues.Single();
-            Assert.Equal(("Tag", "1", _m.Tag.PropertyGUID), (tag.Name, tag.Value, tag.Guid));
+            Assert.Equal(("Tag", "1", _m.Tag.PropertyGUID, _m.Tag.PropertyID), (tag.Name, tag.Value, tag.Guid, tag.Id));
             Assert.Equal(_m.Attribute.AttributeGUID, element.Attributes.Single().Guid);
             Assert.Equal(ObjectType.Method, element.Methods.Single().ObjType);
             Assert.Equal(_m.Connector.ConnectorGUID, element.Connectors.Single().Guid);
@@ -85,14 +85,26 @@ namespace Tests
             Assert.Equal(ObjectType.Element, element.ObjType);
             Assert.Equal("C", _m.Repository.GetElementByGuid(element.Guid).Name);
 
-            var tag = new Add { ParentObjType = ObjectType.Element, ParentGuid = _m.B.ElementGUID, NewObjType = ObjectType.Taggedvalue, Name = "T", Type = "v" }.Add(_m.Repository);
+            var tag = AddTag(ObjectType.Element, _m.B.ElementGUID);
             Assert.Equal("T=v", _m.B.TaggedValues.OfType<EA.TaggedValue>().Where(t => t.PropertyGUID == tag.Guid).Select(t => t.Name + "=" + t.Value).Single());
+
+            var methodTag = AddTag(ObjectType.Method, _m.Method.MethodGUID);
+            Assert.Equal((ObjectType.Methodtag, methodTag.Guid), (methodTag.ObjType, _m.Method.TaggedValues.OfType<EA.MethodTag>().Last().TagGUID));
+            var attributeTag = AddTag(ObjectType.Attribute, _m.Attribute.AttributeGUID);
+            Assert.Equal((ObjectType.Attributetag, attributeTag.Guid), (attributeTag.ObjType, _m.Attribute.TaggedValues.OfType<EA.AttributeTag>().Last().TagGUID));
+            var connectorTag = AddTag(ObjectType.Connector, _m.Connector.ConnectorGUID);
+            Assert.Equal((ObjectType.Connectortag, connectorTag.Guid), (connectorTag.ObjType, _m.Connector.TaggedValues.OfType<EA.ConnectorTag>().Last().TagGUID));
 
             var connector = new AddConnector { FromGuid = _m.B.ElementGUID, ToGuid = _m.A.ElementGUID, Name = "back", Type = "Association" }.Add(_m.Repository);
             var found = _m.Repository.GetConnectorByGuid(connector.Guid);
             Assert.Equal((_m.B.ElementID, _m.A.ElementID, "back"), (found.ClientID, found.SupplierID, found.Name));
 
             Assert.True(new Add { ParentObjType = ObjectType.Element, ParentGuid = "{missing}", NewObjType = ObjectType.Attribute }.Add(_m.Repository).IsEmpty);
+        }
+
+        private GuidItem AddTag(ObjectType parentType, string parentGuid)
+        {
+            return new Add { ParentObjType = parentType, ParentGuid = parentGuid, NewObjType = ObjectType.Taggedvalue, Name = "T", Type = "v" }.Add(_m.Repository);
         }
     }
 }

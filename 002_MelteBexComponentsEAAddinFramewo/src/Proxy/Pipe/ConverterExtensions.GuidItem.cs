@@ -22,6 +22,9 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 				case EA.Parameter x: return ToGuidItem(saveNew, x.Update, () => x.ParameterGUID, x.ObjectType);
 				case EA.Connector x: return ToGuidItem(saveNew, x.Update, () => x.ConnectorGUID, x.ObjectType);
 				case EA.TaggedValue x: return ToGuidItem(saveNew, x.Update, () => x.PropertyGUID, x.ObjectType);
+				case EA.MethodTag x: return ToGuidItem(saveNew, x.Update, () => x.TagGUID, x.ObjectType);
+				case EA.AttributeTag x: return ToGuidItem(saveNew, x.Update, () => x.TagGUID, x.ObjectType);
+				case EA.ConnectorTag x: return ToGuidItem(saveNew, x.Update, () => x.TagGUID, x.ObjectType);
 				default: return new GuidItem();
 			}
 		}

@@ -139,8 +139,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 					{
 						conn.SupplierID = toElem.ElementID;
 						conn.ClientID = fromElem.ElementID;
-						// EAToGuidItem is called here with false, while Add<T> passes true.
-						return conn.EAToGuidItem(false);
+						return conn.EAToGuidItem(true);
 					}
 				}
 			}
@@ -262,7 +261,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 						break;
 
 					case ObjectType.Taggedvalue:
-						item = parent.TaggedValues.Add<EA.TaggedValue>(newItem);
+						item = parent.TaggedValues.Add<EA.MethodTag>(newItem);
 						break;
 				}
 
@@ -281,7 +280,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 				switch (newItem.NewObjType)
 				{
 					case ObjectType.Taggedvalue:
-						item = parent.TaggedValues.Add<EA.TaggedValue>(newItem);
+						item = parent.TaggedValues.Add<EA.AttributeTag>(newItem);
 						break;
 				}
 
@@ -300,7 +299,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 				switch (newItem.NewObjType)
 				{
 					case ObjectType.Taggedvalue:
-						item = parent.TaggedValues.Add<EA.TaggedValue>(newItem);
+						item = parent.TaggedValues.Add<EA.ConnectorTag>(newItem);
 						break;
 					}
 
@@ -961,10 +960,8 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 			if (tag == null)
 				return new TaggedValue();
 
-			// Id is taken from ElementID, the owning element, and not from PropertyID. This
-			// differs from the addNew path, which stores PropertyID.
 			return new TaggedValue() { 
-				Id = tag.ElementID,
+				Id = tag.PropertyID,
 				Guid = tag.PropertyGUID, 
 				FQName = tag.FQName, 
 				Name = tag.Name, 
