@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using MelteBex.Components.Messaging.v202601.Contracts;
 using MelteBex.Components.Messaging.v202601.Contracts.Pipe;
+using MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com;
 using MelteBex.Components.MessagingFramework.v202601.Contracts;
 using Xunit;
 
@@ -49,6 +50,19 @@ namespace Tests
             var answer = Task.Run(() => requester.Request<int>("Fail", 1), TestContext.Current.CancellationToken);
             Assert.Same(answer, await Task.WhenAny(answer, Task.Delay(TimeSpan.FromSeconds(5), TestContext.Current.CancellationToken)));
             Assert.Equal(0, await answer);
+        }
+
+        [Fact]
+        public async Task StopReturnsWhenTheListenerIsNotRunning()
+        {
+            var responder = Serve(request => request);
+            var stops = Task.Run(() =>
+            {
+                responder.Dispose();
+                responder.Dispose();
+                new PipeListener("Tests_idle", s => s).Stop();
+            }, TestContext.Current.CancellationToken);
+            Assert.Same(stops, await Task.WhenAny(stops, Task.Delay(TimeSpan.FromSeconds(5), TestContext.Current.CancellationToken)));
         }
 
         [Fact]

@@ -16,9 +16,10 @@ namespace MelteBex.Components.Messaging.v202601.Contracts
 
             try
             {
-                var process = Process.GetProcessById(processId);
-
-                return process.HasExited;
+                using (var process = Process.GetProcessById(processId))
+                {
+                    return process.HasExited;
+                }
             }
             catch
             {
@@ -33,9 +34,10 @@ namespace MelteBex.Components.Messaging.v202601.Contracts
 
             try
             {
-                var process = Process.GetProcessById(processId);
-
-                process.Kill();
+                using (var process = Process.GetProcessById(processId))
+                {
+                    process.Kill();
+                }
             }
             catch
             {

@@ -91,6 +91,7 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe
                     catch (Exception e)
                     {
                         FileLogger.AddLogEntry($"{request.Type} ({request.Target}) - Deserialize error '{e}'.\nmessageSend: '{messageSend}'\nresponseString: {responseString}");
+                        OnConnectionIssue(ConnectionError.ErrorRequesting, e);
                     }
                 }
                 else

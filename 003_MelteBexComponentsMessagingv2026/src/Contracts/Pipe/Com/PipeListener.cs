@@ -25,12 +25,14 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
             if (!_running)
             {
                 _running = true;
+                _terminateHandle.Reset();
                 _runningTask = Task.Run(() => ServerLoop(_cancelTokenSrc.Token));
             }
         }
 
         /// <summary>
-        /// Blocks until the server loop exits, which is signalled by _terminateHandle.
+        /// Blocks until the server loop exits, which is signalled by _terminateHandle. Returns at once
+        /// when the loop is not running.
         /// </summary>
         public void Stop()
         {
@@ -91,9 +93,12 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
 
                 await pipeStream.WaitForConnectionAsync(cancelToken).ConfigureAwait(false);
 
-                // A connection accepted during cancellation is left unhandled.
+                // A connection accepted during cancellation is closed unhandled.
                 if (cancelToken.IsCancellationRequested)
+                {
+                    pipeStream.Dispose();
                     return;
+                }
 
                 var thread = new Thread(ProcessClientThread);
                 thread.Start(pipeStream);
@@ -101,16 +106,20 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
             }
             catch (IOException)
             {
-                pipeStream?.Disconnect();
+                if (pipeStream?.IsConnected == true)
+                    pipeStream.Disconnect();
+                pipeStream?.Dispose();
             }
             catch (OperationCanceledException)
             {
+                pipeStream?.Dispose();
             }
         }
 
         private readonly string _pipeName = "";
 
-        private readonly EventWaitHandle _terminateHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
+        // Set while no loop runs, so a Stop without a Run, or a second Stop, does not block.
+        private readonly EventWaitHandle _terminateHandle = new EventWaitHandle(true, EventResetMode.ManualReset);
 
         async Task ServerLoop(CancellationToken cancelToken)
         {
