@@ -123,6 +123,17 @@ namespace Tests
             var errors = lines.IndexOf("Proxy: Errors [0]");
             Assert.Contains(lines.Take(errors), l => l.Contains(@"C:\missing\addin.exe"));
             Assert.Contains("FileNotFoundException", lines[errors + 1]);
+
+            // An add-in that exits without announcing its pipe is a start error too, not a hang.
+            var silent = new TestProxy(Environment.ProcessPath);
+            var start = silent.Start(p =>
+            {
+                p.StartInfo.FileName = "cmd.exe";
+                p.StartInfo.Arguments = "/c echo no pipe";
+                return p.Start();
+            });
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken)));
+            Assert.Equal("Test via COM", silent.EA_GetMenuItems(_repo, "MainMenu", ""));
         }
 
         [Fact]

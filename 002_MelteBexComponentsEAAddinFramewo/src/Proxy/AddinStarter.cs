@@ -69,6 +69,12 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
 
                   }
                }
+               // A null line means the output has ended, so the backend exited without announcing
+               // its channel. This faults the task, and the await below rethrows the exception.
+               else if (e.Data == null)
+               {
+                  resultTcs.TrySetException(new Exception($"Addin Server {addinExe} ended without announcing its channel"));
+               }
             };
             bool started;
             // A caller-supplied starter can replace Process.Start; its return value is treated
@@ -77,10 +83,11 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
                started = processStarter(mytool);
             else
                started = mytool.Start();
+            // A process that never ran has no exit code.
             if (!started)
             {
-               FileLogger.AddLogEntry($"Failed to start Addin Server {addinExe}. (Exit Code: {mytool.ExitCode})", "Normal", "StartAddinServer");
-               log.Info.Enqueue($"Failed to start Addin Server {addinExe}. (Exit Code: {mytool.ExitCode})");
+               FileLogger.AddLogEntry($"Failed to start Addin Server {addinExe}.", "Normal", "StartAddinServer");
+               log.Info.Enqueue($"Failed to start Addin Server {addinExe}.");
             }
             else
             {

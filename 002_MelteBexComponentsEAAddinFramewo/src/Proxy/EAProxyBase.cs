@@ -785,7 +785,11 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
             {
                 this.BaseInitializeTechnologies(repository);
 
-                shallResult = _eaEventSender?.EA_OnInitializeTechnologies();
+                if (_eaEventSender == null)
+                {
+                    return;
+                }
+                shallResult = _eaEventSender.EA_OnInitializeTechnologies();
             }, nameof(EA_OnInitializeTechnologies));
             return shallResult;
         }
