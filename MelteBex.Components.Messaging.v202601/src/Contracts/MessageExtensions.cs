@@ -24,8 +24,7 @@ namespace MelteBex.Components.Messaging.v202601.Contracts
                         // In case the Value has been serialized and then deserialized (as written in the message string) the value will be in a JSonElement.
                         // In this case the value needs to be deserialized explicitly to T.
                         // Required for net core 3 + x
-                        var bothTypesBlubb = jsonElement.GetRawText();
-                        return System.Text.Json.JsonSerializer.Deserialize<T>(bothTypesBlubb);
+                        return JsonSerializer.Deserialize<T>(jsonElement.GetRawText());
                     }
                 }
 

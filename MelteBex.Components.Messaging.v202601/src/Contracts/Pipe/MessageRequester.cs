@@ -120,6 +120,6 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe
             FileLogger.AddLogEntry($"OnConnectionIssue-{error}: {ex}");
             ConnectionIssue(this, new ConnectionIssueEventArgs(error, ex));
         }
+        #endregion
     }
-    #endregion
 }

@@ -66,7 +66,7 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe
             }
 
             // 3. Create and return response
-            return response?.Serialize(); ;
+            return response?.Serialize();
         }
         #endregion
 

@@ -90,32 +90,22 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
             if (!_clientPipe.IsConnected)
                 return string.Empty;
 
-            var sbResponse = new byte[1024];
+            var buffer = new byte[1024];
 
             using (MemoryStream ms = new MemoryStream())
             {
                 do
                 {
-                    int numbytes = _clientPipe.Read(sbResponse, 0, sbResponse.Length);
-                    ms.Write(sbResponse, 0, numbytes);
+                    int numbytes = _clientPipe.Read(buffer, 0, buffer.Length);
+                    ms.Write(buffer, 0, numbytes);
                 } while (!_clientPipe.IsMessageComplete);
 
-                // Copying into a second stream leaves the bytes unchanged. UTF-8 decoding works on
-                // the same array.
-                var buffer = ms.ToArray();
+                string response = System.Text.Encoding.UTF8.GetString(ms.ToArray());
 
-                using (var memStream = new MemoryStream())
-                {
-                    memStream.Write(buffer, 0, buffer.Length);
-                    memStream.Seek(0, SeekOrigin.Begin);
+                _clientPipe.Close();
+                _clientPipe.Dispose();
 
-                    string response = System.Text.Encoding.UTF8.GetString(memStream.ToArray());
-
-                    _clientPipe.Close();
-                    _clientPipe.Dispose();
-
-                    return response;
-                }
+                return response;
             }
         }
 
@@ -173,20 +163,12 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
                     await ms.WriteAsync(buffer, 0, numbytes);
                 } while (!_clientPipe.IsMessageComplete);
 
-                var bufferResult = ms.ToArray();
+                var response = System.Text.Encoding.UTF8.GetString(ms.ToArray());
 
-                using (var memStream = new MemoryStream())
-                {
-                    await memStream.WriteAsync(bufferResult, 0, bufferResult.Length);
-                    memStream.Seek(0, SeekOrigin.Begin);
+                _clientPipe.Close();
+                _clientPipe.Dispose();
 
-                    var response = System.Text.Encoding.UTF8.GetString(memStream.ToArray());
-
-                    _clientPipe.Close();
-                    _clientPipe.Dispose();
-
-                    return response;
-                }
+                return response;
             }
         }
     }
