@@ -26,8 +26,8 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
             if (!File.Exists(addinExe))
                throw new FileNotFoundException("Addin Server not found at " + addinExe);
             // Start Addin Server Process
-            Process mytool = new Process();
-            mytool.StartInfo = new ProcessStartInfo
+            Process addinProcess = new Process();
+            addinProcess.StartInfo = new ProcessStartInfo
             {
                FileName = addinExe,
                WorkingDirectory = Path.GetDirectoryName(addinExe),
@@ -40,7 +40,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
             var resultTcs = new TaskCompletionSource<string>();
             // Attached before the process starts and before BeginOutputReadLine so that no
             // announced line is missed.
-            mytool.OutputDataReceived += (s, e) =>
+            addinProcess.OutputDataReceived += (s, e) =>
             {
                FileLogger.AddLogEntry($"Addin Output: {e.Data}", "Verbose", "StartAddinServer");
                // if the output is not empty, log it
@@ -80,9 +80,9 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
             // A caller-supplied starter can replace Process.Start; its return value is treated
             // exactly like Start's result.
             if (processStarter != null)
-               started = processStarter(mytool);
+               started = processStarter(addinProcess);
             else
-               started = mytool.Start();
+               started = addinProcess.Start();
             // A process that never ran has no exit code.
             if (!started)
             {
@@ -91,10 +91,10 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
             }
             else
             {
-               if (mytool.HasExited)
+               if (addinProcess.HasExited)
                {
-                  FileLogger.AddLogEntry($"Failed to start Addin Server {addinExe}. (Exit Code: {mytool.ExitCode})", "Normal", "StartAddinServer");
-                  log.Info.Enqueue($"Failed to start Addin Server {addinExe}. (Exit Code: {mytool.ExitCode})");
+                  FileLogger.AddLogEntry($"Failed to start Addin Server {addinExe}. (Exit Code: {addinProcess.ExitCode})", "Normal", "StartAddinServer");
+                  log.Info.Enqueue($"Failed to start Addin Server {addinExe}. (Exit Code: {addinProcess.ExitCode})");
                }
                else
                {
@@ -105,12 +105,12 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
 
             // Output events are raised only after this call, and it requires
             // RedirectStandardOutput to be true, as set in StartInfo above.
-            mytool.BeginOutputReadLine();
+            addinProcess.BeginOutputReadLine();
             // ConfigureAwait(false) keeps the rest of this method off the caller's synchronization
             // context.
             var addr = await resultTcs.Task.ConfigureAwait(false);
             // The backend's process id is passed on together with the announced channel.
-            return StartEventSender(addr, mytool.Id, connectTimeout);
+            return StartEventSender(addr, addinProcess.Id, connectTimeout);
          }
          finally
          {

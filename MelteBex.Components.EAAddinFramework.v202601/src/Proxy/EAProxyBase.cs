@@ -26,7 +26,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
         private readonly string _assemblyPath;
         private readonly string _longForm;
         private readonly string _shortForm;
-        private string _enterpriseArchitectPath;
+        private string _eaAddinPath;
         private EAEventSender _eaEventSender;
         private Func<Process, bool> _processStarter;
         private readonly ProxyLog _proxyLog = new ProxyLog();
@@ -71,7 +71,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
 
                 SetState(ProxyState.Closed);
 
-                _enterpriseArchitectPath = addinFullPath;
+                _eaAddinPath = addinFullPath;
                 _shortForm = addinDisplayName;
                 _longForm = _shortForm + " via COM";
 
@@ -134,35 +134,35 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
             {
                 _proxyLog.Info.Enqueue($"assembly path: {_assemblyPath}.");
                 // check if the given path exists
-                if (File.Exists(_enterpriseArchitectPath))
+                if (File.Exists(_eaAddinPath))
                 {
                     return;
                 }
 
                 // see if it's an absolute path that didnt exist
-                if (Path.IsPathRooted(_enterpriseArchitectPath))
+                if (Path.IsPathRooted(_eaAddinPath))
                 {
                     return;
                 }
 
                 // it's a relative path; check if it exists as relative to the current directory
-                path = Path.GetFullPath(_enterpriseArchitectPath);
+                path = Path.GetFullPath(_eaAddinPath);
                 if (File.Exists(path))
                 {
-                    _enterpriseArchitectPath = path;
+                    _eaAddinPath = path;
                     return;
                 }
 
                 // check if it exists as relative to the assembly directory
-                path = Path.GetFullPath(Path.Combine(_assemblyPath, _enterpriseArchitectPath));
+                path = Path.GetFullPath(Path.Combine(_assemblyPath, _eaAddinPath));
                 if (File.Exists(path))
                 {
-                    _enterpriseArchitectPath = path;
+                    _eaAddinPath = path;
                     return;
                 }
 
                 // give up, since we couldnt find it.
-                _proxyLog.Info.Enqueue($"The configured address {_enterpriseArchitectPath} could not be found, using {Path.GetFullPath(_enterpriseArchitectPath)} instead.");
+                _proxyLog.Info.Enqueue($"The configured address {_eaAddinPath} could not be found, using {Path.GetFullPath(_eaAddinPath)} instead.");
             }
             catch (Exception ex)
             {
@@ -175,9 +175,9 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
 
         private void LogEAInformation()
         {
-            _proxyLog.Info.Enqueue($"Starting {_shortForm} from {_enterpriseArchitectPath}");
+            _proxyLog.Info.Enqueue($"Starting {_shortForm} from {_eaAddinPath}");
             _proxyLog.Info.Enqueue(Environment.Is64BitProcess ? "Running as 64-bit process" : "Running as 32-bit process");
-            FileLogger.AddLogEntry(message: $"Proxy Starting: {_shortForm} from {_enterpriseArchitectPath}", className: nameof(EAProxyBase), methodName: nameof(LogEAInformation));
+            FileLogger.AddLogEntry(message: $"Proxy Starting: {_shortForm} from {_eaAddinPath}", className: nameof(EAProxyBase), methodName: nameof(LogEAInformation));
             FileLogger.AddLogEntry(Environment.Is64BitProcess ? "Running as 64-bit process" : "Running as 32-bit process", nameof(EAProxyBase), nameof(LogEAInformation));
         }
 
@@ -236,7 +236,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
         protected async Task StartAddinAsync(Func<Process, bool> processStarter = null, TimeSpan connectTimeout = default)
         {
             _processStarter = processStarter;
-            FileLogger.AddLogEntry($"Starting EA with path {_enterpriseArchitectPath} with timeout {connectTimeout}.", nameof(EAProxyBase), nameof(EAProxyBase));
+            FileLogger.AddLogEntry($"Starting EA with path {_eaAddinPath} with timeout {connectTimeout}.", nameof(EAProxyBase), nameof(EAProxyBase));
             try
             {
                 // A restart starts from Closed. RepositoryReady is kept if EA already handed over
@@ -244,7 +244,7 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
                 ResetState();
                 // We want to start EA async. This means we submit the task to another thread and carry on
                 // Still we want to wait until the task is finished because we want to create the communication object to EA.
-                _eaEventSender = await AddinStarter.StartAndConnectAsync(processStarter, _enterpriseArchitectPath, _proxyLog, true, connectTimeout);
+                _eaEventSender = await AddinStarter.StartAndConnectAsync(processStarter, _eaAddinPath, _proxyLog, true, connectTimeout);
                 // Subscribe only after connecting. This handler is what drives automatic restarts.
                 _eaEventSender.MessageRequester.ConnectionIssue += OnConnectionIssue;
                 UpdateState(ProxyState.AddInReady);
@@ -256,12 +256,12 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
             {
                 FileLogger.AddLogEntry($"Starting EA failed with Exception {ex.Message}", nameof(EAProxyBase), nameof(EAProxyBase));
                 LogStartupError(ex);
-                _proxyLog.Info.Enqueue($"Starting EA with path" + _enterpriseArchitectPath + "was unsuccessful");
+                _proxyLog.Info.Enqueue($"Starting EA with path" + _eaAddinPath + "was unsuccessful");
                 _proxyLog.Info.Enqueue($"{ex}");
             }
             finally
             {
-                FileLogger.AddLogEntry($"Starting EA with path {_enterpriseArchitectPath} with timeout {connectTimeout} finish.", nameof(EAProxyBase), nameof(EAProxyBase));
+                FileLogger.AddLogEntry($"Starting EA with path {_eaAddinPath} with timeout {connectTimeout} finish.", nameof(EAProxyBase), nameof(EAProxyBase));
             }
         }
 
@@ -271,14 +271,14 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy
         /// </summary>
         private void OnConnectionIssue(object sender, ConnectionIssueEventArgs args)
         {
-            FileLogger.AddLogEntry(String.Format("Connection to enterprise architect DLL {1} has encountered an Issue: {0}", args.Issue, _enterpriseArchitectPath), nameof(EAProxyBase), nameof(OnConnectionIssue));
+            FileLogger.AddLogEntry(String.Format("Connection to enterprise architect DLL {1} has encountered an Issue: {0}", args.Issue, _eaAddinPath), nameof(EAProxyBase), nameof(OnConnectionIssue));
             FileLogger.AddLogEntry(String.Format("Proxy Status: {0}", State), nameof(EAProxyBase), nameof(OnConnectionIssue));
             if (args.Exception != null)
             {
                 FileLogger.AddLogEntry("Issue details: " + args.Exception, nameof(EAProxyBase), nameof(OnConnectionIssue));
             }
 
-            _proxyLog.Info.Enqueue("Connection to enterprise architect DLL " + _enterpriseArchitectPath + " has encountered an Issue.");
+            _proxyLog.Info.Enqueue("Connection to enterprise architect DLL " + _eaAddinPath + " has encountered an Issue.");
             _proxyLog.Info.Enqueue(String.Format("Proxy Status: {0}", State));
             _proxyLog.Info.Enqueue(args.Exception?.ToString());
 

@@ -20,10 +20,8 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 		{
 			if (updObj != null && repo != null)
 			{
-				EAObject eaObject = new EAObject();
 				// updObj.Object is read without a null check.
-				EAObject.ObjOneofCase objCase = updObj.Object.ObjCase;
-				switch (objCase)
+				switch (updObj.Object.ObjCase)
 				{
 					case EAObject.ObjOneofCase.Attribute:
 						return updObj.Object.Attribute.Update(repo, updObj.SubItemOptions);
@@ -910,12 +908,11 @@ namespace MelteBex.Components.EAAddinFramework.v202601.Proxy.Pipe
 			if (eaItem != null && param != null)
 			{
 				return eaItem.Parameters.Update(param,
-					(EA.Collection collection, Parameter tag) =>	// addNew
+					(EA.Collection collection, Parameter parameter) =>	// addNew
 					{
 						// Unlike the tag variants, the new parameter's GUID is not written back to
 						// the input.
-						var res = collection.AddNew(tag.Name, string.Empty) as EA.Parameter;
-						return res;
+						return collection.AddNew(parameter.Name, string.Empty) as EA.Parameter;
 					},
 					(EA.Parameter source, Parameter input) =>   // compare
 					{
