@@ -28,8 +28,8 @@ namespace LemonTree.Connect.Common.Proxy
             // failure both end the loading state through these callbacks.
             TaskMonitor.Create(
                 base.StartAddinAsync(),
-                new Action<ITaskMonitor>(AddinLoaded),
-                new Action<ITaskMonitor>(AddinStartupError));
+                AddinLoaded,
+                AddinStartupError);
         }
 
         public override object EA_GetMenuItems(Repository repository, string location, string menuName)
