@@ -46,10 +46,13 @@ namespace Tests
         {
             using var responder = Serve(request => request.HandleRequestWith<int, int>(x => throw new InvalidOperationException()));
             var requester = new MessageRequester(responder.Address, TimeSpan.FromSeconds(5));
+            var issues = 0;
+            requester.ConnectionIssue += (s, e) => issues++;
 
             var answer = Task.Run(() => requester.Request<int>("Fail", 1), TestContext.Current.CancellationToken);
             Assert.Same(answer, await Task.WhenAny(answer, Task.Delay(TimeSpan.FromSeconds(5), TestContext.Current.CancellationToken)));
             Assert.Equal(0, await answer);
+            Assert.Equal(0, issues);
         }
 
         [Fact]

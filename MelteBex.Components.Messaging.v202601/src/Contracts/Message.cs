@@ -52,8 +52,15 @@ namespace MelteBex.Components.Messaging.v202601.Contracts
             return string.Format("({0}){1} - {2}: {3}", Id, Target, Type, Value);
         }
 
+        /// <summary>
+        /// An Exception Value is written as its text, because System.Text.Json cannot write an
+        /// Exception (it refuses its TargetSite).
+        /// </summary>
         public string Serialize()
         {
+            if (Value is Exception error)
+                return JsonSerializer.Serialize(new Message { Id = Id, Type = Type, Target = Target, Value = error.ToString() });
+
             return JsonSerializer.Serialize(this);
         }
 
