@@ -87,9 +87,8 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
             NamedPipeServerStream pipeStream = null;
             try
             {
-                // Message mode lets the reader use IsMessageComplete to find the end of a request.
-                // Up to 254 server instances may share the name.
-                pipeStream = new NamedPipeServerStream(this._pipeName, PipeDirection.InOut, 254, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                pipeStream = _nextPipe ?? NewServerStream();
+                _nextPipe = null;
 
                 await pipeStream.WaitForConnectionAsync(cancelToken).ConfigureAwait(false);
 
@@ -100,6 +99,9 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
                     return;
                 }
 
+                // The next instance listens before this client is answered, so a client that follows
+                // at once never finds the name without a listener (under Wine its wait then fails).
+                _nextPipe = NewServerStream();
                 var thread = new Thread(ProcessClientThread);
                 thread.Start(pipeStream);
 
@@ -118,6 +120,12 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
 
         private readonly string _pipeName = "";
 
+        NamedPipeServerStream _nextPipe;
+
+        // Message mode lets the reader use IsMessageComplete to find the end of a request.
+        // Up to 254 server instances may share the name.
+        NamedPipeServerStream NewServerStream() => new NamedPipeServerStream(this._pipeName, PipeDirection.InOut, 254, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+
         // Set while no loop runs, so a Stop without a Run, or a second Stop, does not block.
         private readonly EventWaitHandle _terminateHandle = new EventWaitHandle(true, EventResetMode.ManualReset);
 
@@ -132,6 +140,7 @@ namespace MelteBex.Components.Messaging.v202601.Contracts.Pipe.Com
             }
             finally
             {
+                _nextPipe?.Dispose();
                 // Set in finally, so Stop is released even when the loop ends with an exception.
                 _terminateHandle.Set();
             }
